@@ -41,7 +41,7 @@ namespace ObleZa
 				// With console logging off, all Console output is appended to logging.txt beside
 				// the exe.
 				var fs = new FileStream(pathHelper.getLocalFolder() +"logging.txt", FileMode.Append);
-				sw = new StreamWriter(fs);
+				sw = new StreamWriter(fs) { AutoFlush = true };
 				Console.SetOut(sw);
 			}
 
@@ -132,7 +132,7 @@ namespace ObleZa
 			if (sw != null )
 			{
 				
-				// Closing flushes the buffered log lines; without it they could be lost.
+				// The writer flushes as it writes; closing releases logging.txt.
 				sw.Close();
 			}
 

@@ -41,13 +41,13 @@ namespace SimpleSignerCommon.Helpers
         }
 
         /// <summary>
-        /// The finalizer only logs the pointer; ToInt32 can overflow on 64-bit pointers.
+        /// The finalizer only logs the pointer.
         /// </summary>
         ~IntPtrWrapper()
         {
             if (AutoFree)
             {
-                Console.WriteLine("Freeing: " + ptr + " at address: " + ptr.ToInt32());
+                Console.WriteLine("Freeing: " + ptr + " at address: " + ptr.ToInt64());
             }
         }
     }

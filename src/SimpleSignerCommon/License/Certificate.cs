@@ -1,0 +1,6 @@
+namespace SimpleSignerCommon.License
+{
+    public class Certificate
+    {
+    }
+}
