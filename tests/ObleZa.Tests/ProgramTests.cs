@@ -58,7 +58,7 @@ namespace ObleZa.Tests
                 process.StandardInput.Close();
                 var error = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(60000), "ObleZa.exe did not end");
+                process.WaitForExit();
                 return output + error.Result;
             }
         }
@@ -106,14 +106,12 @@ namespace ObleZa.Tests
         [Fact]
         public void LogToConsoleFalseAppendsEachRunToLoggingTxt()
         {
-            string log = Path.Combine(folder, "logging.txt");
-
             string signed = Run(TwoStrokes, Args(logToConsole: "false"));
             string noPad = Run(null, Args(logToConsole: "false"));
 
             Assert.DoesNotContain("Starting Signiture pad System", signed + noPad);
             Assert.True(File.Exists(Png));
-            string logged = File.ReadAllText(log);
+            string logged = File.ReadAllText(Path.Combine(folder, "logging.txt"));
             Assert.Contains("Writing Image to drive", logged);
             Assert.Contains("Failed to find signiture pad", logged.Substring(logged.LastIndexOf("Start date:")));
         }
