@@ -56,10 +56,11 @@ namespace SimpleSignerCommon
                 Marshal.Copy(ptr.getPtr(), byteArray, 0, pch_byte_cnt);
 
 
-                // The stream is not rewound after writing and is never disposed, because a Bitmap
-                // needs its stream to stay open for its lifetime.
+                // The stream is rewound after writing so the Bitmap reads it from the start, and is
+                // never disposed, because a Bitmap needs its stream to stay open for its lifetime.
                 MemoryStream ms = new MemoryStream();
                 ms.Write(byteArray, 0, Convert.ToInt32(byteArray.Length));
+                ms.Position = 0;
 
                 Bitmap bmap = new Bitmap(ms);
 
@@ -110,7 +111,8 @@ namespace SimpleSignerCommon
             if (search == false && bRet == false)
             {
                 // The stored setting no longer matches a connected pad, so fall back to a full
-                // search that saves new settings.
+                // search that saves new settings into a fresh 256-byte buffer.
+                PadSettings = IntPtrWrapper.CreatePtr(256);
                 bRet = SopadDLL.SOPAD_checkConnectedPad(licenseKey, true, false, true, PadSettings.getPtr());
             }
 

@@ -44,11 +44,11 @@ static int pad_identifier(char *id, unsigned int *hash)
     return 1;
 }
 
-/* A stored setting comes back without a terminating zero: only the identifier's length is read. */
+/* The settings, a zero-terminated string, name the connected pad. */
 static int names_connected_pad(const char *settings)
 {
     char id[24];
-    return settings && pad_identifier(id, NULL) && strncmp(settings, id, strlen(id)) == 0;
+    return settings && pad_identifier(id, NULL) && strcmp(settings, id) == 0;
 }
 
 /* Stores the settings as HKEY_CURRENT_USER\SOFTWARE\StepOver\Driver PadSettings, in Mono's registry files. */
@@ -230,9 +230,13 @@ int SOPAD_stopCapture(unsigned char *padId, unsigned char *timeStamp)
     return 1;
 }
 
-/* The last stop's BMP, owned by the driver; NULL and a count of 0 when nothing was drawn. */
+/* The last stop's BMP, handed to the caller, who frees it; NULL and a count of 0 when nothing was drawn. */
 unsigned char *SOPAD_ReadHighResBitmap(int typeOfPic, int *byteCount)
 {
+    unsigned char *handed = bitmap;
+
     *byteCount = bitmapBytes;
-    return bitmap;
+    bitmap = NULL;
+    bitmapBytes = 0;
+    return handed;
 }

@@ -44,6 +44,9 @@ namespace ObleZa.Tests
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["HOME"] = folder;
+            // Fresh heap memory is filled with nonzero bytes, so a string read past its end shows.
+            info.EnvironmentVariables["GLIBC_TUNABLES"] = "glibc.malloc.tcache_count=0";
+            info.EnvironmentVariables["MALLOC_PERTURB_"] = "165";
             info.EnvironmentVariables.Remove("LD_LIBRARY_PATH");
             info.EnvironmentVariables.Remove("SOPAD_PAD");
             if (penInput != null)
@@ -114,6 +117,7 @@ namespace ObleZa.Tests
             string logged = File.ReadAllText(Path.Combine(folder, "logging.txt"));
             Assert.Contains("Writing Image to drive", logged);
             Assert.Contains("Failed to find signiture pad", logged.Substring(logged.LastIndexOf("Start date:")));
+            Assert.DoesNotContain("Exception", logged + noPad);
         }
 
         [Fact]
@@ -143,10 +147,10 @@ namespace ObleZa.Tests
         [InlineData("", "No Image detected")]
         public void NoPadOrNothingSignedSavesNoPng(string penInput, string message)
         {
-            // Mono 6.8 may end such a run with an exception from a finalizer: the exit code is not asserted.
             string output = Run(penInput, Args());
 
             Assert.Contains(message, output);
+            Assert.DoesNotContain("Exception", output);
             Assert.False(File.Exists(Png));
         }
 

@@ -16,12 +16,13 @@ namespace SimpleSignerCommon.Helpers
 
         public static IntPtrWrapper CreateUTF8StringPtr(string s)
         {
-            // No terminating zero byte is written, so the buffer holds only the string bytes.
+            // The string bytes are followed by a terminating zero byte.
             byte[] data = Encoding.UTF8.GetBytes(s);
 
-            var ret = CreatePtr(data.Length);
+            var ret = CreatePtr(data.Length + 1);
 
             Marshal.Copy(data, 0, ret.getPtr(), data.Length);
+            Marshal.WriteByte(ret.getPtr(), data.Length, 0);
 
 
             return ret;
@@ -41,13 +42,15 @@ namespace SimpleSignerCommon.Helpers
         }
 
         /// <summary>
-        /// The finalizer only logs the pointer.
+        /// The finalizer logs and frees the pointer; at shutdown it leaves both, since the console
+        /// may already be finalized and the memory goes with the process.
         /// </summary>
         ~IntPtrWrapper()
         {
-            if (AutoFree)
+            if (AutoFree && !Environment.HasShutdownStarted)
             {
                 Console.WriteLine("Freeing: " + ptr + " at address: " + ptr.ToInt64());
+                Marshal.FreeHGlobal(ptr);
             }
         }
     }
