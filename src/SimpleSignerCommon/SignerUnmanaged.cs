@@ -59,12 +59,10 @@ namespace SimpleSignerCommon
                 // The stream is rewound after writing so the Bitmap reads it from the start, and is
                 // never disposed, because a Bitmap needs its stream to stay open for its lifetime.
                 MemoryStream ms = new MemoryStream();
-                ms.Write(byteArray, 0, Convert.ToInt32(byteArray.Length));
+                ms.Write(byteArray, 0, byteArray.Length);
                 ms.Position = 0;
 
-                Bitmap bmap = new Bitmap(ms);
-
-                return bmap;
+                return new Bitmap(ms);
             }
 
 
