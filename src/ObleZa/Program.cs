@@ -58,7 +58,7 @@ namespace ObleZa
 
 			Console.WriteLine();
 			Console.WriteLine("Config values: ");
-			foreach (var prop in ((typeof(SignerConfig)).GetProperties()))
+			foreach (var prop in typeof(SignerConfig).GetProperties())
 			{
 				Console.WriteLine(" " + prop.Name + ": " + prop.GetValue(c, null));
 			}
@@ -84,9 +84,7 @@ namespace ObleZa
 			// argument, null is returned.
 			if(args == null || args.Length > 1)
 			{
-				List<String> argsList = new List<String>(args);
-				var argsdict = argsList.Select(s => s.Split(new[] { '=' }, 2)).ToDictionary(s => s[0], s => s[1]);
-				return argsdict;
+				return args.Select(s => s.Split(new[] { '=' }, 2)).ToDictionary(s => s[0], s => s[1]);
 			}
 			return null;
 		}
